@@ -27,8 +27,8 @@ namespace Lordaren.Belterex.Data.Migrations
       {
         // Source
         SourceDBId = LordarenDatabases.EdeOld,
-        SourceSqlCountCommand = "SELECT COUNT(*) FROM belterex.QVAE WHERE ((Periode > '201000') AND (Periode < '201500'));",
-        SourceSqlReaderCommand = "SELECT * FROM belterex.QVAE WHERE ((Periode > '201000') AND (Periode < '201500'));",
+        SourceSqlCountCommand = "SELECT COUNT(*) FROM belterex.QVAE WHERE ((Periode > '201500') AND (Periode < '202000'));",
+        SourceSqlReaderCommand = "SELECT * FROM belterex.QVAE WHERE ((Periode > '201500') AND (Periode < '202000'));",
         // Destination
         DestinationTableName = "belterex.QVAE",
         // Behavior
